@@ -341,7 +341,7 @@ namespace Import_sales
     }
         static void Main(string[] args)
         {
-            String connect = @"Data Source=db.example;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD;" + "Initial Catalog=etraxsales";
+            String connect = System.Configuration.ConfigurationManager.ConnectionStrings["connect"].ConnectionString;
 
             IniFile myconfig = new IniFile(@"C:\Program Files\importRallato\config.ini");
 

@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.IO;
+using System.Configuration;
+using Import_sales;
 using Excel = Microsoft.Office.Interop.Excel;
 
 
@@ -57,7 +59,7 @@ namespace WindowsApplication3
         /// </summary>
         private System.ComponentModel.Container components = null;
       
-        private string connect = "Data Source=sqlserver.example;User ID=<db-user>;password=<db-password>;Initial Catalog=etaltator";
+        private string connect = ConfigurationManager.ConnectionStrings["connect"].ConnectionString;
         
         public Form1()
         {
