@@ -191,6 +191,7 @@ namespace ImportSales.Tests
                 Get<Label>(form, "label2").Text = Setup.TempFile("import.csv", "1,E7,12/13/2026 09:00,300,3\n2,E8,12/14/2026 10:30,50,2\n");
                 Get<Button>(form, "button1").PerformClick();
                 Get<Button>(form, "button4").PerformClick();
+                Assert.False(form.Visible);
             }
             Assert.Equal(new[]
             {
@@ -206,12 +207,11 @@ namespace ImportSales.Tests
         public void Cancel_Exits()
         {
             Setup.WriteIni();
-            var form = new Form1();
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) => { timer.Stop(); Get<Button>(form, "button2").PerformClick(); };
-            timer.Start();
-            Application.Run(form);
-            Assert.False(form.Visible);
+            using (var form = Start())
+            {
+                Get<Button>(form, "button2").PerformClick();
+                Assert.False(form.Visible);
+            }
         }
 
         [Fact]
