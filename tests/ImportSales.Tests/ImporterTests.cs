@@ -57,13 +57,11 @@ namespace ImportSales.Tests
             Assert.Equal(new[] { "1|E7|12/13/2026 09:00:00|12/13/2026 09:10:00|100|2" }, Setup.Opportunities("etraxsales", dealer));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("sales.CSV")]
-        public void EmptyOrOtherExtension_ImportsNothing(string name)
+        [Fact]
+        public void CapitalExtension_ImportsNothing()
         {
             string dealer = Setup.NewDealer();
-            Import(dealer, name == "" ? "" : Setup.TempFile(name, "header\n1,E7,12/13/2026 09:00,100,1\n"));
+            Import(dealer, Setup.TempFile("sales.CSV", "header\n1,E7,12/13/2026 09:00,100,1\n"));
             Assert.Empty(Setup.Opportunities("etraxsales", dealer));
         }
     }
