@@ -109,6 +109,7 @@ namespace Microsoft.Office.Interop.Excel
             this.sheet = sheet; this.top = top; this.left = left; this.rowCount = rowCount; this.columnCount = columnCount;
         }
 
+        // Only Rows.Count is called on a collection: the number of rows.
         public Range Cells => this;
         public Range Rows => this;
         public int Count => rowCount;

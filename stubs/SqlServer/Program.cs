@@ -57,7 +57,7 @@ class Session
                     else if (type == Login7) Send(LoginReply(message));
                     else if (type == Rpc) Send(RpcReply(message));
                     else if (type == Attention) Send(Done(0xFD, 0x20, 0));
-                    else Send(Error($"TDS message type {type} is not supported"), Done(0xFD, 0x02, 0));
+                    else Send(Concat(Error($"TDS message type {type} is not supported"), Done(0xFD, 0x02, 0)));
                 }
             }
             catch (IOException) { }
@@ -88,9 +88,8 @@ class Session
         return true;
     }
 
-    void Send(params byte[][] tokens)
+    void Send(byte[] data)
     {
-        var data = tokens.SelectMany(t => t).ToArray();
         byte packetId = 1;
         for (int offset = 0; ; packetId++)
         {
