@@ -78,7 +78,7 @@ namespace Microsoft.Office.Interop.Excel
         readonly List<object[]> rows;
         internal Worksheet(List<object[]> rows) { this.rows = rows; }
 
-        // The rectangle from the first used row and column to the last.
+        // From the first used row and column to the last used row.
         public Range UsedRange
         {
             get
@@ -91,7 +91,7 @@ namespace Microsoft.Office.Interop.Excel
                             top = Math.Min(top, r); left = Math.Min(left, c);
                             bottom = Math.Max(bottom, r); right = Math.Max(right, c);
                         }
-                return bottom < 0 ? new Range(this, 0, 0, 1, 1) : new Range(this, top, left, bottom - top + 1, right - left + 1);
+                return bottom < 0 ? new Range(this, 0, 0, 1) : new Range(this, top, left, bottom - top + 1);
             }
         }
 
@@ -102,11 +102,11 @@ namespace Microsoft.Office.Interop.Excel
     public class Range
     {
         readonly Worksheet sheet;
-        readonly int top, left, rowCount, columnCount;
+        readonly int top, left, rowCount;
 
-        internal Range(Worksheet sheet, int top, int left, int rowCount, int columnCount)
+        internal Range(Worksheet sheet, int top, int left, int rowCount)
         {
-            this.sheet = sheet; this.top = top; this.left = left; this.rowCount = rowCount; this.columnCount = columnCount;
+            this.sheet = sheet; this.top = top; this.left = left; this.rowCount = rowCount;
         }
 
         // Only Rows.Count is called on a collection: the number of rows.
@@ -116,7 +116,7 @@ namespace Microsoft.Office.Interop.Excel
 
         // Row and column count from 1 at the range's top-left corner, and may lie outside it.
         public object this[object RowIndex, object ColumnIndex] =>
-            new Range(sheet, top + Convert.ToInt32(RowIndex) - 1, left + Convert.ToInt32(ColumnIndex) - 1, 1, 1);
+            new Range(sheet, top + Convert.ToInt32(RowIndex) - 1, left + Convert.ToInt32(ColumnIndex) - 1, 1);
 
         public object Value2 => sheet.Cell(top, left);
     }
