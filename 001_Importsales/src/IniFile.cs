@@ -49,10 +49,10 @@ namespace Import_sales
         /// </summary>
         public string IniReadValue(string Section, string Key)
         {
-            // Values longer than 254 characters come back truncated. A missing key yields the
-            // empty default.
-            StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            // Values longer than 1023 characters come back truncated (a protected password takes
+            // some 300). A missing key yields the empty default.
+            StringBuilder temp = new StringBuilder(1024);
+            int i = GetPrivateProfileString(Section, Key, "", temp, 1024, this.path);
             return temp.ToString();
 
         }

@@ -137,9 +137,14 @@ namespace Import_sales
         cmd.Parameters.Add("@sale_amt", SqlDbType.VarChar).Value = dollar_volume;
         cmd.Parameters.Add("@cust_id", SqlDbType.VarChar).Value = custid;
         conn2.Open();
+        try
+        {
         Int32 rowsaffected = cmd.ExecuteNonQuery();
-
+        }
+        finally
+        {
         conn2.Close();
+        }
 
        
 
@@ -160,7 +165,7 @@ namespace Import_sales
         if (Path.GetExtension(path) == ".csv")
         {
             // Any parse or database error stops reading the rest of the file. Opportunities
-            // already written stay in the database.
+            // already written stay in the database; the error is printed and the exit code is 1.
             try
             {
                 /// File read-through
@@ -225,7 +230,8 @@ namespace Import_sales
             }
             catch (Exception e)
             {
-
+                Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
 
 
@@ -255,6 +261,8 @@ namespace Import_sales
                 // used row, treated as the header.
                 oRange = oSheet.UsedRange;
 
+            try
+            {
                 //Get salesperson information
                 String[] sales;
                 foreach (string[] value in (String[][])(Object[])(new String[][] { new String[] { Dealer_id, Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 2] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 3] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 4] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 5] as Excel.Range).Value2) } })) ;
@@ -276,7 +284,7 @@ namespace Import_sales
                         // nothing.
                         Int16 opps = Convert.ToInt16((oRange.Cells[j,5] as Excel.Range).Value2);
                         // TEXT keeps only the date, so the first window starts at midnight.
-                        DateTime opp_start = Convert.ToDateTime(oXL.WorksheetFunction.Text((oRange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"));
+                        DateTime opp_start = Convert.ToDateTime(oXL.WorksheetFunction.Text((oRange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"), System.Globalization.CultureInfo.InvariantCulture);
                         DateTime opp_end = opp_start.AddMinutes(5);
                         if (opps != 0)
                         {
@@ -302,7 +310,9 @@ namespace Import_sales
                     }
 
                 }
-                
+            }
+            finally
+            {
                 //clean up stuffs
                 oWB.Close(true, null, null);
                 // The workbook is closed and Excel quit before the references are released. The
@@ -310,7 +320,7 @@ namespace Import_sales
                 oXL.Quit();
 
                 // Unlike the CSV branch, this branch has no handler around the row loop, so an
-                // error there leaves send_data.
+                // error there leaves send_data once the workbook is closed and Excel quit.
                 try
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(oSheet);
@@ -327,7 +337,7 @@ namespace Import_sales
                     // by one. A collection lets those references go so the Excel process can exit.
                     GC.Collect();
                 }
-            
+            }
 
         }
 

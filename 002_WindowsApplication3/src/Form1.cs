@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.IO;
 using System.Configuration;
+using System.Security.Cryptography;
+using System.Text;
 using Import_sales;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -424,6 +426,7 @@ namespace WindowsApplication3
                     {
                         con.Open();
                         reader = cmdy.ExecuteReader();
+                        id1.Text = "";
                         while (reader.Read())
                         {
                             
@@ -435,7 +438,7 @@ namespace WindowsApplication3
                             }
                         else
                         {
-                          
+                            textBox2.Enabled = false;
                         }
 
 
@@ -443,6 +446,10 @@ namespace WindowsApplication3
                     catch (Exception ex)
                     {
                         MessageBox.Show("contact TaltaTor SQL ERROR.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
+                    finally
+                    {
+                        con.Close();
                     }
                 }
          }
@@ -477,6 +484,10 @@ namespace WindowsApplication3
                 catch (Exception ex)
                 {
                     MessageBox.Show("SQL ERROR.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                finally
+                {
+                    con.Close();
                 }
             }
         }
@@ -521,6 +532,10 @@ namespace WindowsApplication3
             {
                 MessageBox.Show("SQL Error.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
+            finally
+            {
+                con.Close();
+            }
 
         }
 
@@ -529,7 +544,14 @@ namespace WindowsApplication3
             IniFile ini=new IniFile(@"C:\Program Files\importRallato\config.ini");
             textBox1.Text = ini.IniReadValue("Info", "Name");
             textBox2.Text=ini.IniReadValue("Info","UserName");
-            textBox3.Text = ini.IniReadValue("Info", "Password");
+            try
+            {
+                // The password is saved protected for this user; none saved, or one saved unprotected, leaves the box empty.
+                textBox3.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(ini.IniReadValue("Info", "Password")), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+            }
             comboBox1.SelectedValue=ini.IniReadValue("Info","Showroom");
             label2.Text=ini.IniReadValue("Info","LOC");
            
@@ -632,7 +654,8 @@ namespace WindowsApplication3
             excelworkbook = excelapp.Workbooks.Open(label2.Text, 0, true, 5, "", "", true, Microsoft.Office.Interop.Excel.XlPlatform.xlWindows, "\t", false, false, 0, true,1,0);
             excelworksheet = (Excel.Worksheet)excelworkbook.Worksheets.get_Item(1);
             excelrange = excelworksheet.UsedRange;
-          
+            try
+            {
                 //NEW ROWS//
                 for (j = 2; j <= excelrange.Rows.Count; j++)
                 {
@@ -660,11 +683,15 @@ namespace WindowsApplication3
                         
                     }//END IF
                 }//END J
-            excelworkbook.Close(true, null, null);
-            excelapp.Quit();
-            releaseObject(excelworksheet);
-            releaseObject(excelworkbook);
-            releaseObject(excelapp);
+            }
+            finally
+            {
+                excelworkbook.Close(true, null, null);
+                excelapp.Quit();
+                releaseObject(excelworksheet);
+                releaseObject(excelworkbook);
+                releaseObject(excelapp);
+            }
         }
 
 //-------------------------------NEW XLS/XLSX--------------------------
@@ -682,6 +709,8 @@ namespace WindowsApplication3
                 excelworksheet = (Excel.Worksheet)excelworkbook.Worksheets.get_Item(1);
                 excelrange = excelworksheet.UsedRange;
              
+              try
+              {
                 //NEW ROWS//
                 for (j = 2; j <= excelrange.Rows.Count; j++)
                 {
@@ -693,7 +722,7 @@ namespace WindowsApplication3
                         double price = 0.0;
                         double dol = Convert.ToDouble((excelrange.Cells[j, 4] as Excel.Range).Value2);
                         int qty = Convert.ToInt16((excelrange.Cells[j, 5] as Excel.Range).Value2);
-                        DateTime tt = Convert.ToDateTime(excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"));
+                        DateTime tt = Convert.ToDateTime(excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"), System.Globalization.CultureInfo.InvariantCulture);
                         DateTime ttt = tt.AddMinutes(5);
                       
                         if (qty == 0) { }
@@ -712,11 +741,15 @@ namespace WindowsApplication3
 
                     }//END IF
                 }//END J
+              }
+              finally
+              {
                 excelworkbook.Close(true, null, null);
                 excelapp.Quit();
                 releaseObject(excelworksheet);
                 releaseObject(excelworkbook);
                 releaseObject(excelapp);
+              }
         
         }
         private void releaseObject(object obj)
@@ -777,6 +810,7 @@ namespace WindowsApplication3
                 }
                 catch (Exception ex1)
                 {
+                    MessageBox.Show(ex1.Message);
                 }
             }
 
@@ -808,8 +842,14 @@ namespace WindowsApplication3
           
 
             cnn.Open();
-            int updatedrows = cmdy.ExecuteNonQuery();
-            cnn.Close();
+            try
+            {
+                int updatedrows = cmdy.ExecuteNonQuery();
+            }
+            finally
+            {
+                cnn.Close();
+            }
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
@@ -826,7 +866,7 @@ namespace WindowsApplication3
             string showid = "";
             ini.IniWriteValue("Info", "Name", textBox1.Text);
             ini.IniWriteValue("Info", "UserName", textBox2.Text);
-            ini.IniWriteValue("Info", "Password", textBox3.Text);
+            ini.IniWriteValue("Info", "Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(textBox3.Text), null, DataProtectionScope.CurrentUser)));
             ini.IniWriteValue("Info", "Showroom", showid);
             ini.IniWriteValue("Info", "LOC", label2.Text);
             }

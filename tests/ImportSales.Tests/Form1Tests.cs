@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using WindowsApplication3;
 using Xunit;
@@ -14,6 +16,9 @@ namespace ImportSales.Tests
             (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
         static string Text(Form1 form, string name) => Get<Control>(form, name).Text;
+
+        static void Connect(Form1 form, string connect) =>
+            typeof(Form1).GetField("connect", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, connect);
 
         static Form1 Start()
         {
@@ -37,8 +42,8 @@ namespace ImportSales.Tests
                 }
             };
             timer.Start();
-            action();
-            timer.Stop();
+            try { action(); }
+            finally { timer.Stop(); }
             return captions;
         }
 
@@ -58,7 +63,8 @@ namespace ImportSales.Tests
         public void Start_FillsTheSetupPanelFromConfigIniAndSignsIn()
         {
             string dealer = SeedDealer();
-            Setup.WriteIni("Name=" + dealer, "UserName=ann", "Password=secret", "Showroom=", "LOC=sales.csv");
+            string password = System.Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes("secret"), null, DataProtectionScope.CurrentUser));
+            Setup.WriteIni("Name=" + dealer, "UserName=ann", "Password=" + password, "Showroom=", "LOC=sales.csv");
             using (var form = Start())
             {
                 Assert.Equal(new[] { dealer, "ann", "secret", "sales.csv" }, new[] { "textBox1", "textBox2", "textBox3", "label2" }.Select(n => Text(form, n)));
@@ -75,22 +81,27 @@ namespace ImportSales.Tests
             Setup.WriteIni();
             using (var form = Start())
             {
-                Get<TextBox>(form, "textBox1").Text = dealer;
-                Assert.Equal("Main Motors", Text(form, "id1"));
-                Assert.True(Get<TextBox>(form, "textBox2").Enabled);
+                // A pool of one connection: each check must give it back for the next.
+                Connect(form, System.Configuration.ConfigurationManager.ConnectionStrings["connect"].ConnectionString + ";Max Pool Size=1;Connect Timeout=2");
+                Assert.Empty(ClosingMessageBoxes(() =>
+                {
+                    Get<TextBox>(form, "textBox1").Text = dealer;
+                    Assert.Equal("Main Motors", Text(form, "id1"));
+                    Assert.True(Get<TextBox>(form, "textBox2").Enabled);
 
-                Get<TextBox>(form, "textBox2").Text = "bob";
-                Assert.Equal("User ID does not exist", Text(form, "id2"));
-                Assert.False(Get<TextBox>(form, "textBox3").Enabled);
-                Get<TextBox>(form, "textBox2").Text = "ann";
-                Assert.True(Get<TextBox>(form, "textBox3").Enabled);
+                    Get<TextBox>(form, "textBox2").Text = "bob";
+                    Assert.Equal("User ID does not exist", Text(form, "id2"));
+                    Assert.False(Get<TextBox>(form, "textBox3").Enabled);
+                    Get<TextBox>(form, "textBox2").Text = "ann";
+                    Assert.True(Get<TextBox>(form, "textBox3").Enabled);
 
-                Get<TextBox>(form, "textBox3").Text = "wrong";
-                Assert.Equal("Password do not exist ", Text(form, "id3"));
-                Assert.False(Get<Button>(form, "button3").Enabled);
-                Get<TextBox>(form, "textBox3").Text = "secret";
-                Assert.Equal("OK", Text(form, "id3"));
-                Assert.True(Get<Button>(form, "button3").Enabled);
+                    Get<TextBox>(form, "textBox3").Text = "wrong";
+                    Assert.Equal("Password do not exist ", Text(form, "id3"));
+                    Assert.False(Get<Button>(form, "button3").Enabled);
+                    Get<TextBox>(form, "textBox3").Text = "secret";
+                    Assert.Equal("OK", Text(form, "id3"));
+                    Assert.True(Get<Button>(form, "button3").Enabled);
+                }));
             }
         }
 
@@ -100,8 +111,7 @@ namespace ImportSales.Tests
             Setup.WriteIni();
             using (var form = Start())
             {
-                typeof(Form1).GetField("connect", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(form, "Data Source=localhost;User ID=import;Password=import;Initial Catalog=nosuchcatalog");
+                Connect(form, "Data Source=localhost;User ID=import;Password=import;Initial Catalog=nosuchcatalog");
                 Assert.Equal(new[] { "Error" }, ClosingMessageBoxes(() => Get<TextBox>(form, "textBox1").Text = "D1"));
                 Assert.False(Get<TextBox>(form, "textBox2").Enabled);
             }
@@ -204,6 +214,22 @@ namespace ImportSales.Tests
         }
 
         [Fact]
+        public void Import_ShowsTheErrorThatEndsIt()
+        {
+            string dealer = Setup.NewDealer();
+            Setup.WriteIni("Name=" + dealer);
+            using (var form = Start())
+            {
+                // emp_id takes 50 characters at most: the second line fails in the database.
+                Get<Label>(form, "label2").Text = Setup.TempFile("import.csv", "1,E7,12/13/2026 09:00,300,1\n2," + new string('E', 51) + ",12/14/2026 10:30,50,1\n");
+                Get<Button>(form, "button1").PerformClick();
+                Assert.Single(ClosingMessageBoxes(() => Get<Button>(form, "button4").PerformClick()));
+                Assert.False(form.Visible);
+            }
+            Assert.Equal(new[] { "1|E7|12/13/2026 09:00:00|12/13/2026 09:10:00|300|1" }, Setup.Opportunities("etaltator", dealer));
+        }
+
+        [Fact]
         public void Cancel_Exits()
         {
             Setup.WriteIni();
@@ -221,10 +247,12 @@ namespace ImportSales.Tests
             using (var form = Start())
             {
                 Get<Label>(form, "label2").Text = "chosen.xlsx";
+                Get<TextBox>(form, "textBox3").Text = "secret";
                 form.Close();
             }
+            Assert.DoesNotContain("secret", System.IO.File.ReadAllText(Setup.Ini));
             using (var form = Start())
-                Assert.Equal("chosen.xlsx", Text(form, "label2"));
+                Assert.Equal(new[] { "chosen.xlsx", "secret" }, new[] { "label2", "textBox3" }.Select(n => Text(form, n)));
         }
     }
 }

@@ -8,14 +8,14 @@ namespace ImportSales.Tests
     // Import_sales.exe started as its users start it, on the config.ini that the test writes.
     public class ImporterTests
     {
-        static void Import(string dealer, string loc)
+        static int Import(string dealer, string loc)
         {
             Setup.WriteIni("Name=" + dealer, "LOC=" + loc);
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Import_sales.exe") + "\"") { UseShellExecute = false };
             using (var process = Process.Start(start))
             {
                 process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
+                return process.ExitCode;
             }
         }
 
@@ -23,7 +23,7 @@ namespace ImportSales.Tests
         public void Csv_ImportsEachOpportunityInTenMinuteWindowsWithIdsCountingOn()
         {
             string dealer = Setup.NewDealer();
-            Import(dealer, Setup.TempFile("sales.csv", "showroom,emp,date,dollars,count\n1,\"E7\",12/13/2026 09:00,300,3\n2,E8,12/14/2026 10:30,50,2\n"));
+            Assert.Equal(0, Import(dealer, Setup.TempFile("sales.csv", "showroom,emp,date,dollars,count\n1,\"E7\",12/13/2026 09:00,300,3\n2,E8,12/14/2026 10:30,50,2\n")));
             Assert.Equal(new[]
             {
                 "1|E7|12/13/2026 09:00:00|12/13/2026 09:10:00|100|2",
@@ -38,7 +38,7 @@ namespace ImportSales.Tests
         public void Xlsx_ImportsEachRowInFiveMinuteWindowsWithGapsFromMidnight()
         {
             string dealer = Setup.NewDealer();
-            Import(dealer, Setup.DataFile("sales.xlsx"));
+            Assert.Equal(0, Import(dealer, Setup.DataFile("sales.xlsx")));
             Assert.Equal(new[]
             {
                 "1|E7|12/13/2026 00:00:00|12/13/2026 00:05:00|100|1",
@@ -53,7 +53,7 @@ namespace ImportSales.Tests
         public void Csv_CountOfZeroWritesNothingAndABadLineEndsTheImport()
         {
             string dealer = Setup.NewDealer();
-            Import(dealer, Setup.TempFile("sales.csv", "header\n1,E7,12/13/2026 09:00,100,1\n2,E8,12/13/2026 10:00,100,0\n3,E9,not a date,100,1\n4,E10,12/13/2026 11:00,100,1\n"));
+            Assert.Equal(1, Import(dealer, Setup.TempFile("sales.csv", "header\n1,E7,12/13/2026 09:00,100,1\n2,E8,12/13/2026 10:00,100,0\n3,E9,not a date,100,1\n4,E10,12/13/2026 11:00,100,1\n")));
             Assert.Equal(new[] { "1|E7|12/13/2026 09:00:00|12/13/2026 09:10:00|100|2" }, Setup.Opportunities("etraxsales", dealer));
         }
 
@@ -61,7 +61,7 @@ namespace ImportSales.Tests
         public void CapitalExtension_ImportsNothing()
         {
             string dealer = Setup.NewDealer();
-            Import(dealer, Setup.TempFile("sales.CSV", "header\n1,E7,12/13/2026 09:00,100,1\n"));
+            Assert.Equal(0, Import(dealer, Setup.TempFile("sales.CSV", "header\n1,E7,12/13/2026 09:00,100,1\n")));
             Assert.Empty(Setup.Opportunities("etraxsales", dealer));
         }
     }
