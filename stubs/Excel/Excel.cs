@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Office.Interop.Excel: Excel itself can't run here. It has only the members
-// that 001_Importsales and 002_WindowsApplication3 call, and reads the workbook for real through
+// that Import_sales and WindowsApplication3 call, and reads the workbook for real through
 // ExcelDataReader (.xls and .xlsx), giving each cell's Value2 as Excel does.
 using System;
 using System.Collections.Generic;
