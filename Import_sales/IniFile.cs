@@ -52,7 +52,7 @@ namespace Import_sales
             // Values longer than 1023 characters come back truncated (a protected password takes
             // some 300). A missing key yields the empty default.
             StringBuilder temp = new StringBuilder(1024);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 1024, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, temp.Capacity, this.path);
             return temp.ToString();
 
         }

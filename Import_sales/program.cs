@@ -48,7 +48,7 @@ namespace Import_sales
 
                 //Get salesperson information
                 string[] sales;
-                foreach (string[] value in (String[][])(Object[])(new String[][] { new String[] { dealer, Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 2] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 3] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 4] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 5] as Excel.Range).Value2) } })) ;
+                foreach (string[] value in new String[][] { new String[] { dealer, Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 2] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 3] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 4] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 5] as Excel.Range).Value2) } }) ;
                 
                 //Get salesperson data and import
                 for (j = 2; j <= oRange.Rows.Count; j++)
@@ -139,7 +139,7 @@ namespace Import_sales
         conn2.Open();
         try
         {
-        Int32 rowsaffected = cmd.ExecuteNonQuery();
+        cmd.ExecuteNonQuery();
         }
         finally
         {
@@ -200,7 +200,7 @@ namespace Import_sales
                             // opportunities gives 100 each.
                             double volume = value / show_opps;
 
-                            String emp_id = values[1].Replace("\"", ""); ;
+                            String emp_id = values[1].Replace("\"", "");
 
                             //for each loop = show_opps
                             for (int i = 1; i <= show_opps; i++)
@@ -265,7 +265,7 @@ namespace Import_sales
             {
                 //Get salesperson information
                 String[] sales;
-                foreach (string[] value in (String[][])(Object[])(new String[][] { new String[] { Dealer_id, Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 2] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 3] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 4] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 5] as Excel.Range).Value2) } })) ;
+                foreach (string[] value in new String[][] { new String[] { Dealer_id, Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 2] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 3] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 4] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 1] as Excel.Range).Value2), Convert.ToString((oRange.Cells[1, 5] as Excel.Range).Value2) } }) ;
 
                 //Get salesperson data and import
                 for (j = 2; j <= oRange.Rows.Count; j++)

@@ -558,11 +558,9 @@ namespace WindowsApplication3
         }
         private void button3_Click(object sender, System.EventArgs e)
         {
-            DialogResult R = openFileDialog1.ShowDialog();
-            if(R==DialogResult.OK)
+            if(openFileDialog1.ShowDialog()==DialogResult.OK)
             {
-                string F = openFileDialog1.FileName; 
-                label2.Text = F;
+                label2.Text = openFileDialog1.FileName;
             }
             
         }
@@ -674,11 +672,7 @@ namespace WindowsApplication3
                         {
                             c[5] = price.ToString();
                             c[6] = p.ToString();
-                            object[] values = { c };
-                            foreach (string[] z in values)
-                            {
-                                dataGridView1.Rows.Add(z);
-                            }
+                            dataGridView1.Rows.Add(c);
                         }//END FOR P
                         
                     }//END IF
@@ -844,7 +838,7 @@ namespace WindowsApplication3
             cnn.Open();
             try
             {
-                int updatedrows = cmdy.ExecuteNonQuery();
+                cmdy.ExecuteNonQuery();
             }
             finally
             {
