@@ -55,7 +55,7 @@ namespace WindowsApplication3
         private System.Windows.Forms.DataGridViewTextBoxColumn Invoice;
         private SqlConnection con;
         private SqlDataReader reader;
-        private string idv, path1;
+        private string count, extension;
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -469,9 +469,9 @@ namespace WindowsApplication3
                     reader = cmdy.ExecuteReader();
                     while (reader.Read())
                     {
-                        idv = reader["Name"].ToString();
+                        count = reader["Name"].ToString();
                     }
-                    if (idv != "0")
+                    if (count != "0")
                     {
                         id2.Text = " ";
                         textBox3.Enabled = true;
@@ -505,9 +505,9 @@ namespace WindowsApplication3
                 reader = cmdy.ExecuteReader();
                 while (reader.Read())
                 {
-                    idv = reader["Name"].ToString();
+                    count = reader["Name"].ToString();
                 }
-                if (idv != "0")
+                if (count != "0")
                 {
                     if (id2.Text == " ")
                     { 
@@ -574,10 +574,10 @@ namespace WindowsApplication3
 
         public void CSV(string path)
         {
-               path1 = System.IO.Path.GetExtension(path);
+               extension = System.IO.Path.GetExtension(path);
             try
             {
-                if (path1 == ".csv")
+                if (extension == ".csv")
                 {
                     using (System.IO.StreamReader sr = new System.IO.StreamReader(path))
                     {
@@ -620,7 +620,7 @@ namespace WindowsApplication3
                 MessageBox.Show(ex1.Message);
             }
 
-            if (path1 == ".xls" || path1 == ".xlsx")
+            if (extension == ".xls" || extension == ".xlsx")
             {
                 getexcel();
                 setup.Visible = false;
@@ -659,7 +659,7 @@ namespace WindowsApplication3
                 {
                     if (Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) != "")
                     {
-                        string[] c = { textBox1.Text,Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) , Convert.ToString((excelrange.Cells[j, 2] as Excel.Range).Value2),
+                        string[] sales = { textBox1.Text,Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) , Convert.ToString((excelrange.Cells[j, 2] as Excel.Range).Value2),
                                        excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY") ,excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"),
                                        Convert.ToString((excelrange.Cells[j, 4] as Excel.Range).Value2),  Convert.ToString((excelrange.Cells[j, 5] as Excel.Range).Value2)};
                         double price = 0.0;
@@ -670,9 +670,9 @@ namespace WindowsApplication3
 
                         for (int p = 1; p <= qty; p++)
                         {
-                            c[5] = price.ToString();
-                            c[6] = p.ToString();
-                            dataGridView1.Rows.Add(c);
+                            sales[5] = price.ToString();
+                            sales[6] = p.ToString();
+                            dataGridView1.Rows.Add(sales);
                         }//END FOR P
                         
                     }//END IF
@@ -710,26 +710,26 @@ namespace WindowsApplication3
                 {
                     if (Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) != "")
                     {
-                        string[] c = { textBox1.Text,Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) , Convert.ToString((excelrange.Cells[j, 2] as Excel.Range).Value2),
+                        string[] sales = { textBox1.Text,Convert.ToString((excelrange.Cells[j, 1] as Excel.Range).Value2) , Convert.ToString((excelrange.Cells[j, 2] as Excel.Range).Value2),
                                        excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY") ,excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"),
                                        Convert.ToString((excelrange.Cells[j, 4] as Excel.Range).Value2),  Convert.ToString((excelrange.Cells[j, 5] as Excel.Range).Value2)};
                         double price = 0.0;
                         double dol = Convert.ToDouble((excelrange.Cells[j, 4] as Excel.Range).Value2);
                         int qty = Convert.ToInt16((excelrange.Cells[j, 5] as Excel.Range).Value2);
-                        DateTime tt = Convert.ToDateTime(excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"), System.Globalization.CultureInfo.InvariantCulture);
-                        DateTime ttt = tt.AddMinutes(5);
+                        DateTime opp_start = Convert.ToDateTime(excelapp.WorksheetFunction.Text((excelrange.Cells[j, 3] as Excel.Range).Value2, "MM/DD/YY"), System.Globalization.CultureInfo.InvariantCulture);
+                        DateTime opp_end = opp_start.AddMinutes(5);
                       
                         if (qty == 0) { }
                         else { price = dol / qty; }
 
                         for (int p = 1; p <= qty; p++)
                         {
-                            c[5] = price.ToString();
-                            c[6] = p.ToString();
+                            sales[5] = price.ToString();
+                            sales[6] = p.ToString();
                            
-                            UpdateData(c[0], c[1], c[2],tt.ToString(), ttt.ToString(), c[5], c[6]);
-                            tt = ttt.AddMinutes(5);
-                            ttt = tt.AddMinutes(5);
+                            UpdateData(sales[0], sales[1], sales[2],opp_start.ToString(), opp_end.ToString(), sales[5], sales[6]);
+                            opp_start = opp_end.AddMinutes(5);
+                            opp_end = opp_start.AddMinutes(5);
                             
                         }//END FOR P
 
@@ -766,7 +766,7 @@ namespace WindowsApplication3
 
         private void button4_Click(object sender, System.EventArgs e)
         {
-            if (path1 == ".csv")
+            if (extension == ".csv")
             {
                 try
                 {
@@ -808,7 +808,7 @@ namespace WindowsApplication3
                 }
             }
 
-            if (path1 == ".xls" || path1 == ".xlsx")
+            if (extension == ".xls" || extension == ".xlsx")
             {
                 getexcel1();
 
